@@ -143,12 +143,12 @@ namespace CorrectifDevis
                                     if (dataRow2.IsNull("Designation"))
                                     {
                                         dataRow2["Designation"] = dataRow["Libelle"];
-                                        requete += " SET [Designation]=? ";
-                                        requete += " WHERE [Type]=?";
-                                        requete += " AND [Code]=? ";
-                                        requete += " AND [Num Code]=?";
+                                        String requeteLigne = requete + " SET [Designation]=? ";
+                                        requeteLigne += " WHERE [Type]=?";
+                                        requeteLigne += " AND [Code]=? ";
+                                        requeteLigne += " AND [Num Code]=?";
 
-                                        dataAdapter2.UpdateCommand = new OleDbCommand(requete, con);
+                                        dataAdapter2.UpdateCommand = new OleDbCommand(requeteLigne, con);
                                         dataAdapter2.UpdateCommand.Parameters.AddWithValue("@Designation", dataRow["Libelle"].ToString());
                                         dataAdapter2.UpdateCommand.Parameters.AddWithValue("@Type", dataRow["Type"]);
                                         dataAdapter2.UpdateCommand.Parameters.AddWithValue("@Code", dataRow["Code"].ToString());
@@ -187,6 +187,7 @@ namespace CorrectifDevis
                             new OleDbDataAdapter(query, con);
                         OleDbCommandBuilder mupdatebuilder = new OleDbCommandBuilder(dataAdapter);
 
+                        ds = new DataSet();
                         dataAdapter.Fill(ds);
 
                         DataRowCollection dataRowCollection = ds.Tables[0].Rows;
