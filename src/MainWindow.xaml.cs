@@ -321,13 +321,12 @@ namespace CorrectifDevis
                     con.Close();
                 }
             }
-            {
-                string message = nbModifie.ToString() + " fichier(s) impacté(s)\n";
 
-                MessageBox.Show(message);
+            string message = nbModifie.ToString() + " fichier(s) impacté(s)\n";
 
-                progBar.Value = 0;
-            }
+            MessageBox.Show(message);
+
+            progBar.Value = 0;
         }
     }
 }
